@@ -59,9 +59,12 @@ namespace AskToJoinMod
             if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
                 // Runs only while loading. A stored true flag combined with the default 50 becomes
-                // 0. Other values are kept.
+                // 0, and the flag is cleared so that it is migrated only once. Other values are kept.
                 if (socialFightOnRejection && socialFightChancePercent == 50)
+                {
                     socialFightChancePercent = 0; // old "disabled"
+                    socialFightOnRejection = false;
+                }
             }
 
             // Clamp to the nearest 25% step to be safe
