@@ -8,21 +8,21 @@ namespace Verse
 {
     public class Def
     {
-        public string defName, label, description;
+        public string defName;
         public override string ToString() => defName;
     }
 
     public class PawnKindDef : Def { }
     public class PawnCapacityDef : Def { }
     public class MessageTypeDef : Def { }
-    public class JobDef : Def { public Type driverClass; public string reportString; }
+    public class JobDef : Def { public Type driverClass; }
 
     public static class DefDatabase<T> where T : Def
     {
-        public static T GetNamed(string defName, bool errorOnFail = true)
+        public static T GetNamed(string defName)
         {
             T def = StandInGame.defs.OfType<T>().FirstOrDefault(d => d.defName == defName);
-            if (def == null && errorOnFail)
+            if (def == null)
                 Log.Error($"Failed to find {typeof(T).Name} named {defName}.");
             return def;
         }

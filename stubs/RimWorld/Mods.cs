@@ -143,11 +143,8 @@ namespace Verse
 
 namespace UnityEngine
 {
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    }
+    /// <summary>Where a window draws; the stand-in draws its windows as text, so a rect holds no place.</summary>
+    public struct Rect { }
 
     public static class Mathf
     {

@@ -123,7 +123,7 @@ namespace Verse
         public static List<string> OpenSettings(string click)
         {
             Mod mod = LoadedModManager.mods.First(m => m.SettingsCategory() != "");
-            var rect = new Rect(0f, 0f, 860f, 640f);
+            var rect = new Rect();
             Listing_Standard.clicked = click;
             mod.DoSettingsWindowContents(rect);
             Listing_Standard.clicked = null;
