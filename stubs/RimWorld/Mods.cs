@@ -80,8 +80,10 @@ namespace Verse
             finally { mode = LoadSaveMode.Inactive; node = null; }
         }
 
-        internal static T Parse<T>(string text) =>
-            typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), text) : (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
+        internal static T Parse<T>(string text) => (T)Parse(text, typeof(T));
+
+        internal static object Parse(string text, Type type) =>
+            type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
     public static class Scribe_Values

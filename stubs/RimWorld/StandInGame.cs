@@ -72,7 +72,7 @@ namespace Verse
                 if (field?.FieldType == typeof(Type))
                     typeFields.Add(() => field.SetValue(def, modTypes.FirstOrDefault(t => t.FullName == child.Value) ?? Type.GetType(child.Value)));
                 else if (field != null)
-                    field.SetValue(def, Convert.ChangeType(child.Value, field.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                    field.SetValue(def, Scribe.Parse(child.Value, field.FieldType));
             }
             defs.Add(def);
         }
