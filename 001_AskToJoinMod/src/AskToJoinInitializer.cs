@@ -102,9 +102,9 @@ namespace AskToJoinMod
                     Messages.Message($"{targetPawn.LabelShort} refused to join the colony when asked by {pawn.LabelShort}.",
                         targetPawn, MessageTypeDefOf.NegativeEvent, historical: true);
 
-                    // A fight can only happen while socialFightOnRejection is false, and then on
-                    // half of rejections.
-                    if (!settings.socialFightOnRejection && Rand.Chance(0.5f))
+                    // A fight can only happen while disableSocialFightOnRejection is false, and then
+                    // on half of rejections.
+                    if (!settings.disableSocialFightOnRejection && Rand.Chance(0.5f))
                     {
                         // Either pawn may have changed since the menu was built.
                         if (pawn.interactions != null && targetPawn.interactions != null &&

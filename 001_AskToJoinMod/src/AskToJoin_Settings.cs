@@ -17,13 +17,13 @@ namespace AskToJoinMod
         /// <summary>
         /// False by default, which leaves fights on rejection enabled.
         /// </summary>
-        public bool socialFightOnRejection = false;
+        public bool disableSocialFightOnRejection = false;
 
         public override void ExposeData()
         {
             // When nothing is saved, these fall back to Default and false.
             Scribe_Values.Look(ref difficulty, "difficulty", RecruitmentDifficulty.Default);
-            Scribe_Values.Look(ref socialFightOnRejection, "socialFightOnRejection", false);
+            Scribe_Values.Look(ref disableSocialFightOnRejection, "socialFightOnRejection", false);
         }
 
         public void DoWindowContents(Rect inRect)
@@ -41,7 +41,7 @@ namespace AskToJoinMod
                 difficulty = (RecruitmentDifficulty)next;
             }
 
-            listing.CheckboxLabeled("Disable social fights on rejection", ref socialFightOnRejection);
+            listing.CheckboxLabeled("Disable social fights on rejection", ref disableSocialFightOnRejection);
 
             listing.End();
         }

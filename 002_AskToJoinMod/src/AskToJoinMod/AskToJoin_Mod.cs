@@ -43,7 +43,7 @@ namespace AskToJoinMod
         public int socialFightChancePercent = 50;
 
         // Kept for migration from older builds (not shown in UI)
-        private bool socialFightOnRejection = false;
+        private bool disableSocialFightOnRejection = false;
 
         public override void ExposeData()
         {
@@ -53,17 +53,17 @@ namespace AskToJoinMod
             Scribe_Values.Look(ref socialFightChancePercent, "socialFightChancePercent", 50);
 
             // Legacy bool for migration
-            Scribe_Values.Look(ref socialFightOnRejection, "socialFightOnRejection", false);
+            Scribe_Values.Look(ref disableSocialFightOnRejection, "socialFightOnRejection", false);
 
             // Migrate older saves once on load:
             if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
                 // Runs only while loading. A stored true flag combined with the default 50 becomes
                 // 0, and the flag is cleared so that it is migrated only once. Other values are kept.
-                if (socialFightOnRejection && socialFightChancePercent == 50)
+                if (disableSocialFightOnRejection && socialFightChancePercent == 50)
                 {
                     socialFightChancePercent = 0; // old "disabled"
-                    socialFightOnRejection = false;
+                    disableSocialFightOnRejection = false;
                 }
             }
 
