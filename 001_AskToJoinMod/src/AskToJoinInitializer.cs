@@ -29,12 +29,11 @@ namespace AskToJoinMod
         private static void AddAskToJoinOption_Postfix(ref IEnumerable<FloatMenuOption> __result, Pawn __instance, Pawn selPawn)
         {
             Pawn targetPawn = __instance;
-            Pawn pawn = selPawn;
 
-            if (pawn == null || pawn.Faction != Faction.OfPlayer || pawn.interactions == null)
+            if (selPawn == null || selPawn.Faction != Faction.OfPlayer || selPawn.interactions == null)
                return;
 
-            if (targetPawn == null || targetPawn == pawn || targetPawn.Faction == Faction.OfPlayer)
+            if (targetPawn == null || targetPawn == selPawn || targetPawn.Faction == Faction.OfPlayer)
                 return;
 
             var worldComp = Find.World.GetComponent<AskToJoin_WorldComponent>();
@@ -46,7 +45,7 @@ namespace AskToJoinMod
             // traders with a trader kind never get the option.
             if (targetPawn.IsPrisonerOfColony ||
                 targetPawn.kindDef == DefDatabase<PawnKindDef>.GetNamed("WildMan") ||
-                targetPawn.HostileTo(pawn) ||
+                targetPawn.HostileTo(selPawn) ||
                 targetPawn.Downed ||
                 !targetPawn.health.capacities.CapableOf(PawnCapacityDefOf.Talking) ||
                 targetPawn.InAggroMentalState ||
@@ -55,10 +54,10 @@ namespace AskToJoinMod
 
             // Eligibility uses the asker's opinion of the target. The roll below uses the target's
             // opinion of the asker, which can differ.
-            int opinion = pawn.relations.OpinionOf(targetPawn);
-            bool isFamily = pawn.relations.FamilyByBlood.Contains(targetPawn);
+            int opinion = selPawn.relations.OpinionOf(targetPawn);
+            bool isFamily = selPawn.relations.FamilyByBlood.Contains(targetPawn);
             // Former lovers and spouses count as partners, so they qualify whatever the opinion.
-            bool isRomanticPartner = pawn.relations.DirectRelations.Any(rel =>
+            bool isRomanticPartner = selPawn.relations.DirectRelations.Any(rel =>
                 rel.otherPawn == targetPawn &&
                 (rel.def == PawnRelationDefOf.Lover || rel.def == PawnRelationDefOf.Fiance || rel.def == PawnRelationDefOf.Spouse || rel.def == PawnRelationDefOf.ExLover ||
                 rel.def == PawnRelationDefOf.ExSpouse));
@@ -80,9 +79,9 @@ namespace AskToJoinMod
                 // already open.
                 var settings = LoadedModManager.GetMod<AskToJoin_Mod>().GetSettings<AskToJoin_Settings>();
 
-                int opinionVal = targetPawn.relations.OpinionOf(pawn);
+                int opinionVal = targetPawn.relations.OpinionOf(selPawn);
                 float chance = GetBaseChance(opinionVal, settings.difficulty);
-                float bonus = GetAskBonus(pawn, targetPawn);
+                float bonus = GetAskBonus(selPawn, targetPawn);
                 // Example: Default difficulty and opinion 20 give 0.82. Social 12 adds 0.07, an
                 // unowned excellent bed 0.10 and Beautiful 0.07, so 1.06 clamps to 1.
                 float final = Mathf.Clamp(chance + bonus, 0f, 1f);
@@ -91,15 +90,15 @@ namespace AskToJoinMod
 
                 if (success)
                 {
-                    targetPawn.SetFaction(Faction.OfPlayer, pawn);
-                    pawn.needs.mood?.thoughts.memories.TryGainMemory(ThoughtDef.Named("AskToJoinAccepted"));
-                    Messages.Message($"{targetPawn.LabelShort} has decided to join the colony at the request of {pawn.LabelShort}!",
+                    targetPawn.SetFaction(Faction.OfPlayer, selPawn);
+                    selPawn.needs.mood?.thoughts.memories.TryGainMemory(ThoughtDef.Named("AskToJoinAccepted"));
+                    Messages.Message($"{targetPawn.LabelShort} has decided to join the colony at the request of {selPawn.LabelShort}!",
                         targetPawn, MessageTypeDefOf.PositiveEvent, historical: true);
                 }
                 else
                 {
-                    pawn.needs.mood?.thoughts.memories.TryGainMemory(ThoughtDef.Named("AskToJoinRejected_Friend"));
-                    Messages.Message($"{targetPawn.LabelShort} refused to join the colony when asked by {pawn.LabelShort}.",
+                    selPawn.needs.mood?.thoughts.memories.TryGainMemory(ThoughtDef.Named("AskToJoinRejected_Friend"));
+                    Messages.Message($"{targetPawn.LabelShort} refused to join the colony when asked by {selPawn.LabelShort}.",
                         targetPawn, MessageTypeDefOf.NegativeEvent, historical: true);
 
                     // A fight can only happen while disableSocialFightOnRejection is false, and then
@@ -107,10 +106,10 @@ namespace AskToJoinMod
                     if (!settings.disableSocialFightOnRejection && Rand.Chance(0.5f))
                     {
                         // Either pawn may have changed since the menu was built.
-                        if (pawn.interactions != null && targetPawn.interactions != null &&
-                            !pawn.Downed && !targetPawn.Downed)
+                        if (selPawn.interactions != null && targetPawn.interactions != null &&
+                            !selPawn.Downed && !targetPawn.Downed)
                         {
-                            pawn.interactions.StartSocialFight(targetPawn, "MessageSocialFight");
+                            selPawn.interactions.StartSocialFight(targetPawn, "MessageSocialFight");
                         }
                     }
                 }

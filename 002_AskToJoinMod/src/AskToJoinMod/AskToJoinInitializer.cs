@@ -31,12 +31,11 @@ namespace AskToJoinMod
             // __instance is the clicked pawn; selPawn is the selected colonist who would do the
             // asking.
             Pawn targetPawn = __instance;
-            Pawn selfPawn = selPawn;
-            if (selfPawn == null || selfPawn.Faction != Faction.OfPlayer || selfPawn.interactions == null)
+            if (selPawn == null || selPawn.Faction != Faction.OfPlayer || selPawn.interactions == null)
                 return;
 
-            // Skip if targetPawn == selfPawn (can't ask yourself)
-            if (targetPawn == null || targetPawn == selfPawn)
+            // Skip if targetPawn == selPawn (can't ask yourself)
+            if (targetPawn == null || targetPawn == selPawn)
                 return;
             // Only allow if targetPawn is not already a colonist
             if (targetPawn.Faction == Faction.OfPlayer)
@@ -50,7 +49,7 @@ namespace AskToJoinMod
             // The usual restrictions stay, plus some new ones!
             if (!targetPawn.IsPrisonerOfColony
                 && targetPawn.kindDef != DefDatabase<PawnKindDef>.GetNamed("WildMan")
-                && !GenHostility.HostileTo(targetPawn, selfPawn)
+                && !GenHostility.HostileTo(targetPawn, selPawn)
                 && !targetPawn.Downed
                 && targetPawn.health.capacities.CapableOf(PawnCapacityDefOf.Talking)
                 && !targetPawn.InAggroMentalState
@@ -59,9 +58,9 @@ namespace AskToJoinMod
             {
                 // This gate uses the asker's opinion of the target, while the acceptance roll
                 // later uses the target's opinion of the asker.
-                int opinion = selfPawn.relations.OpinionOf(targetPawn);
-                bool hasBloodTie = selfPawn.relations.FamilyByBlood.Contains(targetPawn);
-                bool hasDirectRomance = selfPawn.relations.DirectRelations.Any(rel =>
+                int opinion = selPawn.relations.OpinionOf(targetPawn);
+                bool hasBloodTie = selPawn.relations.FamilyByBlood.Contains(targetPawn);
+                bool hasDirectRomance = selPawn.relations.DirectRelations.Any(rel =>
                     rel.otherPawn == targetPawn &&
                     ((rel.def == PawnRelationDefOf.Lover ||
                      rel.def == PawnRelationDefOf.Fiance ||
@@ -82,7 +81,7 @@ namespace AskToJoinMod
                         // Clicking only queues the job. The once-per-pawn check and the roll run
                         // when the job finishes.
                         var job = JobMaker.MakeJob(ATJ_DefOf.ATJ_AskToJoin, targetPawn);
-                        selfPawn.jobs.TryTakeOrderedJob(job, JobTag.Misc);
+                        selPawn.jobs.TryTakeOrderedJob(job, JobTag.Misc);
                     });
                 // The vanilla result may be lazy, so it is copied to a list before the option is
                 // appended.
