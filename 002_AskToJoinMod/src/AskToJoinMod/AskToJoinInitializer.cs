@@ -41,9 +41,9 @@ namespace AskToJoinMod
             if (targetPawn.Faction == Faction.OfPlayer)
                 return;
 
-            var world = Find.World.GetComponent<AskToJoin_WorldComponent>();
+            var worldComp = Find.World.GetComponent<AskToJoin_WorldComponent>();
             // A pawn that has already been asked in this world never gets the option again.
-            if (world.HasBeenAsked(targetPawn)) // Only ask once per pawn
+            if (worldComp.HasBeenAsked(targetPawn)) // Only ask once per pawn
                 return;
 
             // The usual restrictions stay, plus some new ones!

@@ -26,17 +26,17 @@ namespace AskToJoinMod
                     return;
                 }
 
-                AskToJoin_WorldComponent world = Find.World?.GetComponent<AskToJoin_WorldComponent>();
+                AskToJoin_WorldComponent worldComp = Find.World?.GetComponent<AskToJoin_WorldComponent>();
 
                 // Without the world component nothing is recorded, so the same pawn could be asked
                 // again.
-                if (world == null)
+                if (worldComp == null)
                 {
                     Log.Warning("[ATJ] WorldComponent missing, proceeding without persistence.");
                 }
                 else
                 {
-                    if (world.HasBeenAsked(target))
+                    if (worldComp.HasBeenAsked(target))
                     {
                         Log.Message("[ATJ] Target already asked, skipping.");
                         return;
@@ -44,7 +44,7 @@ namespace AskToJoinMod
 
                     // The target is marked before the roll, so the single ask is spent even if an
                     // exception follows.
-                    world.MarkAsAsked(target);
+                    worldComp.MarkAsAsked(target);
                 }
 
                 // Get Difficulty Level
