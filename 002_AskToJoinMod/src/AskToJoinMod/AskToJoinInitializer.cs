@@ -25,7 +25,6 @@ namespace AskToJoinMod
         /// <summary>
         /// Postfix for Pawn.GetFloatMenuOptions to add the "Ask to join" float menu option.
         /// </summary>
-        // HARMONY: Patch GetFloatMenuOptions to add "Ask to join" float menu option
         private static void AddAskToJoinOption_Postfix(ref IEnumerable<FloatMenuOption> __result, Pawn __instance, Pawn selPawn)
         {
             // __instance is the clicked pawn; selPawn is the selected colonist who would do the
@@ -62,11 +61,11 @@ namespace AskToJoinMod
                 bool hasBloodTie = selPawn.relations.FamilyByBlood.Contains(targetPawn);
                 bool hasDirectRomance = selPawn.relations.DirectRelations.Any(rel =>
                     rel.otherPawn == targetPawn &&
-                    ((rel.def == PawnRelationDefOf.Lover ||
+                    (rel.def == PawnRelationDefOf.Lover ||
                      rel.def == PawnRelationDefOf.Fiance ||
                      rel.def == PawnRelationDefOf.Spouse ||
-                     rel.def == PawnRelationDefOf.ExLover) ||
-                    rel.def == PawnRelationDefOf.ExSpouse)
+                     rel.def == PawnRelationDefOf.ExLover ||
+                     rel.def == PawnRelationDefOf.ExSpouse)
                 );
                 // Relatives and current or former partners pass regardless of opinion. Anyone else
                 // needs an opinion of 21 or more.

@@ -79,7 +79,6 @@ namespace AskToJoinMod
         }
     }
 
-    // ---- OPTIONAL: TOIL LOGGING EXTENSION ----
     // This helper lets you start logging for each toil block, so you can trace
     // exactly where the process might be stalling or failing.
     public static class ToilExtensions
