@@ -49,7 +49,7 @@ namespace AskToJoinMod
         {
             Scribe_Values.Look(ref difficulty, "difficulty", RecruitmentDifficulty.Default);
 
-            // New slider-based value
+            // Fight chance in 25% steps
             Scribe_Values.Look(ref socialFightChancePercent, "socialFightChancePercent", 50);
 
             // Legacy bool for migration
@@ -67,7 +67,7 @@ namespace AskToJoinMod
                 }
             }
 
-            // Clamp to the nearest 25% step to be safe
+            // Round up to the next 25% step to be safe
             socialFightChancePercent = ClampToSteps(socialFightChancePercent);
         }
 
